@@ -65,8 +65,9 @@ namespace KNmSupagBD
         // Mètodo AS_ApplyUpdates ---------------------------------------------------------------
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            // Connection loss and timeout each get exactly one reconnect and retry. If the retry
-            // throws, its exception leaves the catch block unwrapped, not as a COMException.
+            // Connection loss gets exactly one reconnect and retry. If the retry throws, its
+            // exception leaves the catch block unwrapped, not as a COMException. A timeout is not
+            // retried, because the server may already have applied the delta.
             try
             {
                 object vntResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -86,10 +87,7 @@ namespace KNmSupagBD
             }
             catch (TimeoutException timeProblem)
             {
-              InicializaServer();
-              object vntResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-              return ((vntResult == null) ? System.DBNull.Value : vntResult);
-
+                throw new COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -316,7 +314,7 @@ namespace KNmSupagBD
 
         /// <summary>
         /// Both values are kept so that InicializaServer can recreate the channel after a failure.
-        /// The old channel is replaced without being closed.
+        /// The old channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -325,6 +323,8 @@ namespace KNmSupagBD
           g_valueA = valueA;
           g_valueB = valueB;
 
+          if (com != null)
+            ((IClientChannel)com).Abort();
           this.com = new ServiceWrapper<IKNmSupagWCF>(valueA,valueB).Channel;
         }
 
@@ -554,8 +554,9 @@ namespace KNmSupagBD
             }
         }
         /// <summary>
-        /// Connection loss and timeout both reconnect, log in again and send the SQL request once
-        /// more. If the retry fails, its exception escapes unwrapped.
+        /// Connection loss reconnects, logs in again and sends the SQL request once more. If the
+        /// retry fails, its exception escapes unwrapped. A timeout is reported with the inactivity
+        /// message and not sent again, because the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -584,13 +585,7 @@ namespace KNmSupagBD
             }
             catch (TimeoutException te)
             {
-              InicializaServer();
-              object[] arrInput = (object[])pDataIN;
-              object[] arrOutput;
-              int ret = com.EjecutarSQL(arrInput, out arrOutput, out pStError);
-              pDataOUT = arrOutput;
-              return ret;
-
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -166,6 +167,35 @@ namespace KNmSupagBD.Tests
                 COMException e = Assert.Throws<COMException>(() => appServer.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
                 Assert.Equal("Debe indicar un usuario", e.Message);
             }
+        }
+
+        [Fact]
+        public void TimedOutApplyUpdatesAndEjecutarSQLAreNotSentAgain()
+        {
+            using (Servidor servidor = new Servidor())
+            using (KNmSupag actualiza = servidor.Conectar("ana"))
+            using (KNmSupag ejecuta = servidor.Conectar("ana"))
+            {
+                servidor.Pausar();
+                object ownerData = null;
+                int errorCount;
+                COMException e = Assert.Throws<COMException>(() => Plazo(actualiza).AS_ApplyUpdates("Empleados", new object[] { "1" }, 0, out errorCount, ref ownerData));
+                Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+                object dataOut;
+                string error;
+                e = Assert.Throws<COMException>(() => Plazo(ejecuta).EjecutarSQL(new object[] { "delete from nomina" }, out dataOut, out error));
+                Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Shortens the wait for an answer on the channel that Set_Appserver built.
+        /// </summary>
+        static KNmSupag Plazo(KNmSupag appServer)
+        {
+            object com = typeof(KNmSupag).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(appServer);
+            ((System.ServiceModel.IContextChannel)com).OperationTimeout = TimeSpan.FromSeconds(2);
+            return appServer;
         }
 
         [Fact]

@@ -43,6 +43,14 @@ namespace KNmSupagBD.Tests
             Iniciar();
         }
 
+        /// <summary>
+        /// Stops the process without ending it, so the client's requests get no answer.
+        /// </summary>
+        public void Pausar()
+        {
+            Process.Start("kill", "-STOP " + proceso.Id).WaitForExit();
+        }
+
         public KNmSupag Conectar(object usuario)
         {
             KNmSupag appServer = new KNmSupag();
