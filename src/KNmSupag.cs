@@ -30,8 +30,8 @@ namespace KNmSupagBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// User-facing text that is appended after the exception type name when a call gives up on
         /// a timeout or connection loss.
@@ -53,7 +53,7 @@ namespace KNmSupagBD
         private void InicializaServer()
         {
           // This must run before ProgramLogin, because the login is sent over the new channel.
-          Set_Appserver(g_valueA, g_valueB);
+          Set_Appserver(g_host, g_port);
           if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
           {
             throw new COMException(g_Txterror);
@@ -320,8 +320,8 @@ namespace KNmSupagBD
         {
           //se setean los valores las variables de la clase para poder chequearlos 
           //en el momento que se caiga el Appserver
-          g_valueA = valueA;
-          g_valueB = valueB;
+          g_host = valueA;
+          g_port = valueB;
 
           if (com != null)
             ((IClientChannel)com).Abort();
