@@ -346,10 +346,10 @@ namespace KNmSupagBD
             // p_data_in must be an object[]. Any other type throws InvalidCastException, which the
             // last catch reports as a COM error.
             object[] arrParams = (object[])p_data_in;
-            object[] g_data_out2;
-            int f = com.ProgramLogin(arrParams, out g_data_out2, out p_txtError);
-            p_data_out = g_data_out2;
-            return f;
+            object[] arrOutput;
+            int ret = com.ProgramLogin(arrParams, out arrOutput, out p_txtError);
+            p_data_out = arrOutput;
+            return ret;
           }
           catch (FaultException ex)
           {
@@ -391,9 +391,9 @@ namespace KNmSupagBD
             try
             {
                 object[] arrOutput;
-                int f = com.Generic(arrParams, out arrOutput);
+                int ret = com.Generic(arrParams, out arrOutput);
                 pDataOUT = arrOutput;
-                return f;
+                return ret;
 
             }
             catch (FaultException ServiciosE)
