@@ -202,8 +202,7 @@ namespace KNmSupagBD
         {
             try
             {
-                Object vntResult = com.AS_GetProviderNames();
-                return vntResult;
+                return com.AS_GetProviderNames();
 
             }
             catch (FaultException ServiciosE)
@@ -213,8 +212,7 @@ namespace KNmSupagBD
             catch (CommunicationException ex)
             {
               InicializaServer();
-              Object vntResult = com.AS_GetProviderNames();
-              return vntResult;
+              return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -421,8 +419,7 @@ namespace KNmSupagBD
         {
             try
             {
-                DateTime result = com.BuscarFechaServidor();
-                return result;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException ServiciosE)
@@ -506,8 +503,7 @@ namespace KNmSupagBD
             try
             {
                 object[] arrParams = (object[])pDataIN;
-                int f = com.GenerarRMT(arrParams);
-                return f;
+                return com.GenerarRMT(arrParams);
 
             }
             catch (FaultException ServiciosE)
