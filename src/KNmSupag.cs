@@ -195,7 +195,7 @@ namespace KNmSupagBD
             }
         }
 
-        // Método AS_GetProvierdernames ---------------------------------------------------------
+        // Método AS_GetProviderNames -----------------------------------------------------------
 
 
         public object AS_GetProviderNames()
